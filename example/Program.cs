@@ -20,11 +20,11 @@ public static class Host
 	public static ObjectDB Items()
 	{
 		var db = new GameObject("ObjectDB").AddComponent<ObjectDB>();
-		db.m_items.Add(Item("SwordIron", ItemType.OneHandedWeapon, SkillType.Swords, 1));
-		db.m_items.Add(Item("AxeBronze", ItemType.OneHandedWeapon, SkillType.Axes, 1));
-		db.m_items.Add(Item("MaceIron", ItemType.OneHandedWeapon, SkillType.Clubs, 1));
-		db.m_items.Add(Item("KnifeFlint", ItemType.OneHandedWeapon, SkillType.Knives, 1));
-		var paired = Item("AxeBerzerkr", ItemType.TwoHandedWeapon, SkillType.Axes, 2, ItemType.Shield);
+		db.m_items.Add(Item("Sword", ItemType.OneHandedWeapon, SkillType.Swords, 1));
+		db.m_items.Add(Item("Axe", ItemType.OneHandedWeapon, SkillType.Axes, 1));
+		db.m_items.Add(Item("Club", ItemType.OneHandedWeapon, SkillType.Clubs, 1));
+		db.m_items.Add(Item("Knife", ItemType.OneHandedWeapon, SkillType.Knives, 1));
+		var paired = Item("DualAxes", ItemType.TwoHandedWeapon, SkillType.Axes, 2, ItemType.Shield);
 		Child(paired, "Clouds", Vector3.zero);
 		Child(paired, "Sparks", Vector3.zero).AddComponent<ParticleSystem>();
 		db.m_items.Add(paired);
