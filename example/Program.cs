@@ -75,9 +75,10 @@ public static class Host
 	/// <summary>The game's part: on m_backShield for an item that attaches as a shield, else on m_backMelee.</summary>
 	public static GameObject Attach(VisEquipment vis, string name)
 	{
-		var shared = ObjectDB.instance.GetItemPrefab(name.GetHashCode())?.GetComponent<ItemDrop>().m_itemData.m_shared;
+		var hash = name.GetHashCode();
+		var shared = ObjectDB.instance.GetItemPrefab(hash)?.GetComponent<ItemDrop>().m_itemData.m_shared;
 		var asShield = shared != null && (shared.m_attachOverride != ItemType.None ? shared.m_attachOverride : shared.m_itemType) == ItemType.Shield;
-		return vis.AttachItem(name.GetHashCode(), asShield ? vis.m_backShield : vis.m_backMelee, true);
+		return vis.AttachItem(hash, asShield ? vis.m_backShield : vis.m_backMelee, true);
 	}
 
 	public static void Main(string[] args)
