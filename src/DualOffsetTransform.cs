@@ -78,10 +78,10 @@ namespace ValheimHipSword
 		public void ApplySecond(VisEquipment visEquip, GameObject weaponInstance)
 		{
 			// Only active renderers are counted, so index 1 is the second visible mesh.
-			var MeshRenderer = weaponInstance.GetComponentsInChildren<MeshRenderer>(false);
-			if (MeshRenderer.Length > 1)
+			var meshRenderers = weaponInstance.GetComponentsInChildren<MeshRenderer>(false);
+			if (meshRenderers.Length > 1)
 			{
-				var secondItem = MeshRenderer[1].transform;
+				var secondItem = meshRenderers[1].transform;
 				var secondItemJoint = GetSecondJoint(visEquip);
 				if (secondItemJoint != null)
 				{

@@ -142,10 +142,10 @@ namespace ValheimHipSword
 				// this VisEquipment's joint identifies items redirected there.
 				if (dualAxeJoint.enabled && joint == dualAxeJoint.GetJoint(__instance) )
 				{
-					var MeshRenderer = __result.GetComponentsInChildren<MeshRenderer>(false);
+					var meshRenderers = __result.GetComponentsInChildren<MeshRenderer>(false);
 
 					// A second mesh renderer marks the paired weapon that gets its own joint.
-					if (MeshRenderer.Length > 1)
+					if (meshRenderers.Length > 1)
 					{
 						if (berserkirEditSFX.Value)
 						{
@@ -163,7 +163,7 @@ namespace ValheimHipSword
 								{
 									// The copy keeps its world placement and is moved under the
 									// second weapon, so the effect shows on both axes.
-									GameObject.Instantiate(child.gameObject, child.parent, true).transform.SetParent(MeshRenderer[1].transform, true);
+									GameObject.Instantiate(child.gameObject, child.parent, true).transform.SetParent(meshRenderers[1].transform, true);
 								}
 							}
 						}
